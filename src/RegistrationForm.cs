@@ -259,15 +259,15 @@ internal sealed class RegistrationForm : Form
       }
       private static System.Drawing.Drawing2D.GraphicsPath RoundedRect(Rectangle bounds, int radius)
       {
-         // r is the corner diameter, so each arc square is twice CornerRadius. For example, a
+         // Each arc square is the corner diameter, twice CornerRadius. For example, a
          // radius of 10 gives 20x20 arcs. The minimum of 2 keeps each arc rectangle non-empty even
          // for a radius of 0.
-         int r = Math.Max(2, radius * 2);
+         int diameter = Math.Max(2, radius * 2);
          var path = new System.Drawing.Drawing2D.GraphicsPath();
-         var rect = new Rectangle(bounds.Location, new Size(r, r));
+         var rect = new Rectangle(bounds.Location, new Size(diameter, diameter));
          path.AddArc(rect, 180, 90);
-         rect.X = bounds.Right - r; path.AddArc(rect, 270, 90);
-         rect.Y = bounds.Bottom - r; path.AddArc(rect, 0, 90);
+         rect.X = bounds.Right - diameter; path.AddArc(rect, 270, 90);
+         rect.Y = bounds.Bottom - diameter; path.AddArc(rect, 0, 90);
          rect.X = bounds.Left; path.AddArc(rect, 90, 90);
          path.CloseFigure();
          return path;
