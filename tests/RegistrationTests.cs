@@ -84,7 +84,7 @@ public sealed class RegistrationTests
    {
       using var form = new RegistrationForm(new LicenseManager());
       using var clicker = new System.Windows.Forms.Timer { Interval = 100 };
-      clicker.Tick += (_, _) => { clicker.Stop(); ((Button)form.CancelButton).PerformClick(); };
+      clicker.Tick += (_, _) => { clicker.Stop(); form.CancelButton.PerformClick(); };
       clicker.Start();
       Assert.Equal(DialogResult.Cancel, form.ShowDialog());
       Assert.False(form.RegistrationChanged);
